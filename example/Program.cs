@@ -15,8 +15,10 @@ namespace Example
             {
                 case "backup":
                     return BackupScenario.Run(rest);
+                case "cheque":
+                    return ChequeScenario.Run(rest);
                 default:
-                    Console.Error.WriteLine("Usage: Example backup <FN> <DI>");
+                    Console.Error.WriteLine("Usage: Example backup|cheque ...");
                     return 2;
             }
         }
