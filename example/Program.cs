@@ -17,8 +17,10 @@ namespace Example
                     return BackupScenario.Run(rest);
                 case "cheque":
                     return ChequeScenario.Run(rest);
+                case "dfs":
+                    return DfsScenario.Run(rest);
                 default:
-                    Console.Error.WriteLine("Usage: Example backup|cheque ...");
+                    Console.Error.WriteLine("Usage: Example backup|cheque|dfs ...");
                     return 2;
             }
         }

@@ -56,8 +56,8 @@ namespace DFS
             // returns, not necessarily this one.
             string projectFolderPath = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location);
             DirectoryInfo projFolder = new DirectoryInfo(projectFolderPath);
-            // The file name is fixed and the path is joined with a Windows backslash.
-            CertPath = projFolder.FullName + "\\prro-tax-gov-ua-chain.pem";
+            // The file name is fixed.
+            CertPath = Path.Combine(projFolder.FullName, "prro-tax-gov-ua-chain.pem");
             cert = File.ReadAllText(CertPath);
             // The PEM text is the only root set trusted for the server's TLS certificate.
             channelCreds = new SslCredentials(cert);
