@@ -12,13 +12,12 @@ namespace ExciseStampProcessing
 
 		public void WriteIncomingStamp(string stamp)
 		{
-
+			stampAccountings.Add(new StampAccounting { StampId = stamp, ScanDate = DateTime.Now });
 		}
 
 		public void WriteStampScan(string stamp, string orderId, int? orderNumber)
 		{
-
-
+			stampAccountings.Add(new StampInOrder { StampId = stamp, ScanDate = DateTime.Now, OrderId = orderId, OrderNumber = orderNumber?.ToString() });
 		}
 
 

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using pRRO.ChequeProcHandler;
 using pRRO.StampsModels;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Device;

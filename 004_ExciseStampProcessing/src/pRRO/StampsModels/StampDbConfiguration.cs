@@ -1,0 +1,20 @@
+using System.Data.Entity;
+using System.Data.Entity.Core.Common;
+using System.Data.SQLite;
+using System.Data.SQLite.EF6;
+
+namespace pRRO.StampsModels
+{
+    /// <summary>
+    /// Registers the SQLite provider, which Entity Framework finds by itself only through an
+    /// application's config file; found by EF because it lies in StampContext's assembly.
+    /// </summary>
+    public class StampDbConfiguration : DbConfiguration
+    {
+        public StampDbConfiguration()
+        {
+            SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
+            SetProviderServices("System.Data.SQLite", (DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices)));
+        }
+    }
+}
