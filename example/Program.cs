@@ -19,8 +19,10 @@ namespace Example
                     return ChequeScenario.Run(rest);
                 case "dfs":
                     return DfsScenario.Run(rest);
+                case "stamps":
+                    return StampsScenario.Run(rest);
                 default:
-                    Console.Error.WriteLine("Usage: Example backup|cheque|dfs ...");
+                    Console.Error.WriteLine("Usage: Example backup|cheque|dfs|stamps ...");
                     return 2;
             }
         }

@@ -432,7 +432,7 @@ namespace ExciseStampProcessing
                         }
                     }
                 }
-                ProccessExciseStumpsInName(chequeTask);
+                ProccessExciseStumpsInName(chequeTask, fn);
             }
             else
             {
