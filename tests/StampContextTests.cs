@@ -4,6 +4,7 @@ using System;
 using System.Data.Entity;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Tests
@@ -28,15 +29,15 @@ namespace Tests
         }
 
         [Fact]
-        public void StampScannedInDocumentIsRegisteredOnce()
+        public async Task StampScannedInDocumentIsRegisteredOnce()
         {
             using (var db = new StampContext())
             {
-                db.OnStampScannedInDocument("АБВГ123456", DocumentType.Invoice, "4820000000017", "INV-1").Wait();
-                db.OnStampScannedInDocument("АБВГ123456", DocumentType.Invoice, "4820000000024", "INV-2").Wait();
-                db.OnStampPayment("ABCD654321", "order", "5", "FN1").Wait();
-                db.OnStampScannedInDocument("ABCD654321", DocumentType.Invoice, "4820000000031", "INV-3").Wait();
-                db.OnStampScannedInDocument("ЖЖЖЖ000001", DocumentType.Preparation, "INV-4").Wait();
+                await db.OnStampScannedInDocument("АБВГ123456", DocumentType.Invoice, "4820000000017", "INV-1");
+                await db.OnStampScannedInDocument("АБВГ123456", DocumentType.Invoice, "4820000000024", "INV-2");
+                await db.OnStampPayment("ABCD654321", "order", "5", "FN1");
+                await db.OnStampScannedInDocument("ABCD654321", DocumentType.Invoice, "4820000000031", "INV-3");
+                await db.OnStampScannedInDocument("ЖЖЖЖ000001", DocumentType.Preparation, "INV-4");
             }
 
             var first = Load("АБВГ123456");
@@ -49,15 +50,15 @@ namespace Tests
         }
 
         [Fact]
-        public void PaymentsAndScansAddRows()
+        public async Task PaymentsAndScansAddRows()
         {
             using (var db = new StampContext())
             {
-                db.OnStampPayment("ABCD000001", "order-1", "7", "FN1").Wait();
-                db.OnStampPayment("ABCD000001", "order-2", "8", "FN1").Wait();
-                db.OnStampsPayment(new[] { "ABCD000002", "", null }, "order-3", "9", "FN2").Wait();
-                db.OnStampScannedInOrder("ABCD000003", "order-4", "10").Wait();
-                db.OnStampScannedInOrder("ABCD000003", "order-5", "11").Wait();
+                await db.OnStampPayment("ABCD000001", "order-1", "7", "FN1");
+                await db.OnStampPayment("ABCD000001", "order-2", "8", "FN1");
+                await db.OnStampsPayment(new[] { "ABCD000002", "", null }, "order-3", "9", "FN2");
+                await db.OnStampScannedInOrder("ABCD000003", "order-4", "10");
+                await db.OnStampScannedInOrder("ABCD000003", "order-5", "11");
             }
 
             var twice = Load("ABCD000001").ClosedInOrderMarks;
