@@ -18,8 +18,6 @@ namespace DfsServer
         private class Document
         {
             public string Id;
-            public Check.Types.Type Type;
-            public int LocalNumber;
             public ByteString CheckSign;
         }
 
@@ -115,7 +113,7 @@ namespace DfsServer
                 else if (check.CheckType == Check.Types.Type.Zreport)
                     register.ShiftOpen = false;
 
-                var document = new Document { Id = (++lastId).ToString(), Type = check.CheckType, LocalNumber = check.LocalNumber, CheckSign = check.CheckSign };
+                var document = new Document { Id = (++lastId).ToString(), CheckSign = check.CheckSign };
                 register.Documents.Add(document);
                 return new CheckResponse { Id = document.Id, DataSign = ByteString.CopyFrom(SHA256.HashData(check.CheckSign.ToByteArray())) };
             }

@@ -11,11 +11,10 @@ using System.Linq;
 namespace Resto.Front.Api.InMemory
 {
     /// <summary>
-    /// Sign-in stand-in: whoever gives a pin gets credentials for it.
+    /// Sign-in stand-in: whoever gives a pin gets credentials.
     /// </summary>
     public class Credentials : ICredentials
     {
-        public string Pin { get; set; }
     }
 
     public class RemovalType : IRemovalType
@@ -34,7 +33,7 @@ namespace Resto.Front.Api.InMemory
 
         public ICredentials AuthenticateByPin(string pin)
         {
-            return new Credentials { Pin = pin };
+            return new Credentials();
         }
 
         public IEditSession CreateEditSession()

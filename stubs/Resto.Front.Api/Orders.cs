@@ -79,16 +79,9 @@ namespace Resto.Front.Api.Data.Orders
 
     public class WriteoffOptions
     {
-        private WriteoffOptions(IRemovalType removalType)
-        {
-            RemovalType = removalType;
-        }
-
-        public IRemovalType RemovalType { get; }
-
         public static WriteoffOptions WithoutWriteoff(IRemovalType removalType)
         {
-            return new WriteoffOptions(removalType);
+            return new WriteoffOptions();
         }
     }
 }

@@ -18,7 +18,7 @@ namespace ExciseStampProcessing
 
 		public bool IsStampScanned(string stamp)
 		{
-			return exciseStampDatabase.GetStampAccountings(DateTime.MinValue, DateTime.MaxValue).OfType<StampInOrder>().Any(x => x.StampId == stamp);
+			return ScannedStamps(DateTime.MinValue, DateTime.MaxValue).Contains(stamp);
 		}
 	}
 }

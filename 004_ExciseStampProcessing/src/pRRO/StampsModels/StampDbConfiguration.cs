@@ -6,8 +6,8 @@ using System.Data.SQLite.EF6;
 namespace pRRO.StampsModels
 {
     /// <summary>
-    /// Registers the SQLite provider, which Entity Framework finds by itself only through an
-    /// application's config file; found by EF because it lies in StampContext's assembly.
+    /// Registers the SQLite provider, which Entity Framework otherwise finds only in an
+    /// application's config file; EF picks this class up from StampContext's assembly.
     /// </summary>
     public class StampDbConfiguration : DbConfiguration
     {
