@@ -25,6 +25,7 @@ namespace Example
             string configs = Path.Combine(Path.GetTempPath(), "stamps-" + Guid.NewGuid());
             Directory.CreateDirectory(configs);
             File.Copy(Path.Combine(AppContext.BaseDirectory, "SaleOptions.json"), Path.Combine(configs, "SaleOptions.json"));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "DirectorPin.txt"), Path.Combine(configs, "DirectorPin.txt"));
             Console.WriteLine("configs folder: " + configs);
 
             using (var host = new FrontHost(configs, "9.0.0.0"))

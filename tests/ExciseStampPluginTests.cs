@@ -121,6 +121,26 @@ namespace Tests
         }
 
         [Fact]
+        public void StampsLongerThanTheNameLimitStillGoIntoTheName()
+        {
+            for (int i = 0; i < 7; i++)
+                ScanIntoName("ABCD12345" + i, 1);
+
+            Assert.Empty(host.ViewManager.ErrorPopups);
+            Assert.StartsWith(" АКЦЗМ: ABCD123456, ABCD123455, ", order.ProductItems.Last().ProductCustomName);
+            Assert.Equal(7, order.ProductItems.Last().ProductCustomName.Split(", ").Length);
+        }
+
+        [Fact]
+        public void ChequeStampFailureReachesTheHost()
+        {
+            order.ExternalData[wine.Id.ToString()] = "{\"Товар\":\"Вино\",\"Штрихкоди\":[],\"Марки\":[\"" + Stamp + "\"]}";
+
+            var failure = Assert.Throws<AggregateException>(() => host.PrintCheque(order, "FN-1"));
+            Assert.IsType<ArgumentOutOfRangeException>(failure.InnerException);
+        }
+
+        [Fact]
         public void OrderStampsAreShownAndCleared()
         {
             Assert.Equal("Акцизні марки відсутні у замовленні", Processor.GetItemsExciseStampsDescriptionInOrder(order).Trim());

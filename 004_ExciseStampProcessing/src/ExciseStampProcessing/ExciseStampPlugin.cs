@@ -21,7 +21,7 @@ namespace ExciseStampProcessing
 
         private static void OnChequePrinting(ChequeTask chequeTask, string fn)
         {
-            ExciseStampProcessor.ProccessExciseStumps(chequeTask, fn);
+            ExciseStampProcessor.ProccessExciseStumps(chequeTask, fn).Wait();
             if (SaleReplacement.IsWorkNow(fn))
                 SaleReplacement.ReplaceSales(chequeTask, SaleReplacement.GetDefaultTax(fn));
         }

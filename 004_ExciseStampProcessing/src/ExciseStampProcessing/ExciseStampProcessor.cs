@@ -12,6 +12,7 @@ using Resto.Front.Api.Extensions;
 using Resto.Front.Api.UI;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -71,6 +72,7 @@ namespace ExciseStampProcessing
                         else
                         {
                             PluginContext.Log.Info($"Така марка уже додана до цієї страви");
+                            return true;
                         }
                     }
 
@@ -199,7 +201,7 @@ namespace ExciseStampProcessing
 
                 if ((exciseStampTag + productName).Length > maximumDishLength)
                 {
-                    productName = productName.Substring(0, maximumDishLength - exciseStampTag.Length);
+                    productName = productName.Substring(0, Math.Max(0, maximumDishLength - exciseStampTag.Length));
                 }
 
                 var editedItemCustomName = productName + exciseStampTag;
@@ -263,6 +265,10 @@ namespace ExciseStampProcessing
                             newOrderProductItemsCount++;
                             session.ChangeOrderItemComment("###" + exciseStampTag + " " + rowSeparator + " " + productComment + ", " + techInformationAboutDelete, os.GetOrderById(order.Id), newOrderPositionItem);
                         }
+                        else
+                        {
+                            session.ChangeOrderItemComment("##" + exciseStampTag + rowSeparator + " " + productComment, os.GetOrderById(order.Id), newOrderPositionItem);
+                        }
 
                         PluginContext.Log.Info("Set new order item name with excise stamp " + editedItemCustomName);
 
@@ -313,7 +319,9 @@ namespace ExciseStampProcessing
         public static string techInformationAboutDelete = "Технічна операція, страву НЕ ГОТУВАТИ!";
         private static int maximumDishLength = 75;
         public static Version currentFrontVersion = Version.Parse(PluginContext.Integration.GetApplicationVersion());
-        private static string directorPinCode = "DIRECTOR_PIN_PLACEHOLDER";
+        // The director's pin is a setting of the configs folder, not a part of the plugin.
+        private static string pathToDirectorPin = Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), "DirectorPin.txt");
+        private static string directorPinCode = File.Exists(pathToDirectorPin) ? File.ReadAllText(pathToDirectorPin).Trim() : null;
 
         private static void AddEventToJournal(string stamp, int order, string itemName, string eventDescript = "Додавання акцизної марки")
         {
@@ -359,7 +367,7 @@ namespace ExciseStampProcessing
             return order.TryGetOrderExternalDataByKey(itemId) != null;
         }
 
-        public static async void ProccessExciseStumps(ChequeTask chequeTask, string fn = null)
+        public static async Task ProccessExciseStumps(ChequeTask chequeTask, string fn = null)
         {
             var ourOrder = PluginContext.Operations.TryGetOrderById(chequeTask.OrderId);
 
@@ -412,9 +420,9 @@ namespace ExciseStampProcessing
                                   await sqlTask;
                             }
                         }
-                        catch
+                        catch (Exception e)
                         {
-
+                            PluginContext.Log.Error("Excise stamp payment exception " + e.Message);
                         }
                     }
                     else
@@ -471,7 +479,7 @@ namespace ExciseStampProcessing
             StringBuilder sb = new StringBuilder();
             foreach (var orderItem in order.Items)
             {
-                if (!orderItem.Deleted)
+                if (!orderItem.Deleted && orderItem is IOrderProductItem)
                 {
                     IOrderProductItem productItem = (IOrderProductItem)orderItem;
                     ExciseStampsEntry entry = GetExciseStampEntryForItem(orderItem.Id.ToString(), order);
@@ -569,6 +577,7 @@ namespace ExciseStampProcessing
                 var revenueTypes = os.GetActiveRemovalTypes();
 
                 bool needSpecialPrinting = false;
+                int newOrderProductItemsCount = 0;
                 if (editedItem.Status != OrderItemStatus.WaitingCooking)
                 {
                     PluginContext.Log.Info($"Delete printed order item {editedItem.Id}");
@@ -590,6 +599,7 @@ namespace ExciseStampProcessing
                     var newOrderPositionItem = session.AddOrderProductItem(editedItem.Amount, editedItem.Product, os.GetOrderById(order.Id), editedItem.Guest);
                     if (needSpecialPrinting)
                     {
+                        newOrderProductItemsCount++;
                         session.ChangeOrderItemComment("### НЕ ГОТУВАТИ! видалення акцизної марки", os.GetOrderById(order.Id), newOrderPositionItem);
                     }
 
@@ -607,6 +617,7 @@ namespace ExciseStampProcessing
 
                         if (needSpecialPrinting)
                         {
+                            newOrderProductItemsCount++;
                             session.ChangeOrderItemComment("### НЕ ГОТУВАТИ! видалення акцизної марки", os.GetOrderById(order.Id), newOrderPositionItem);
                         }
 
@@ -620,6 +631,7 @@ namespace ExciseStampProcessing
 
                         if (needSpecialPrinting)
                         {
+                            newOrderProductItemsCount++;
                             session.ChangeOrderItemComment("### НЕ ГОТУВАТИ! видалення акцизної марки", os.GetOrderById(order.Id), newOrderPositionItem);
                         }
 
@@ -636,7 +648,7 @@ namespace ExciseStampProcessing
                 {
                     IOrder sourceOrder = os.GetOrderById(order.Id);
                     var cookingItems = sourceOrder.Items.OfType<IOrderCookingItem>();
-                    IOrderCookingItem[] printItemsLis = new[] { cookingItems.Last() };
+                    IOrderCookingItem[] printItemsLis = cookingItems.Reverse().Take(newOrderProductItemsCount).ToArray();
                     os.PrintOrderItems(os.AuthenticateByPin(directorPinCode), sourceOrder, printItemsLis);
                 }
                 PluginContext.Log.Info("Delete excise stamp to item " + editedItem.Product.Name);
