@@ -3,6 +3,7 @@ using ChequeXmlModel.Extensions;
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 using Xunit;
@@ -25,6 +26,15 @@ namespace Tests
             Assert.Equal(new[] { 1, 2 }, model.Total.E.ConvertAll(t => t.Code));
             Assert.Equal(new[] { 12.50m, 3.33m }, model.Total.E.ConvertAll(t => t.Sum));
             Assert.Equal("12.50", model.Total.E[0].Sum.ToString());
+
+            int generated = GeneratedAssemblies();
+            Cheque.TryDeserializeString(out _);
+            Assert.Equal(generated, GeneratedAssemblies());
+        }
+
+        private static int GeneratedAssemblies()
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().Count(a => a.GetName().Name == "Microsoft.GeneratedCode");
         }
 
         [Fact]
@@ -69,15 +79,10 @@ namespace Tests
         [InlineData("1.5", DataFormatInXml.DecimalMultipliedByThousand, "1500")]
         [InlineData("12.345", DataFormatInXml.DecimalAsIs, "12.34")]
         [InlineData("0", DataFormatInXml.DecimalMultipliedByHundred, "0")]
+        [InlineData("12.50", DataFormatInXml.NoSpecialConvert, "12.50")]
         public void DecimalIsWrittenScaledByItsFormat(string value, DataFormatInXml format, string expected)
         {
             Assert.Equal(expected, decimal.Parse(value).ToStringXmlFormat(format));
-        }
-
-        [Fact]
-        public void DecimalWithoutFormatIsNotWritten()
-        {
-            Assert.Throws<NotImplementedException>(() => 1m.ToStringXmlFormat(DataFormatInXml.NoSpecialConvert));
         }
 
         [Fact]

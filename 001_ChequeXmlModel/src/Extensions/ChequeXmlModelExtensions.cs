@@ -31,6 +31,7 @@ namespace ChequeXmlModel.Extensions
             // Uses Math.Round's default midpoint-to-even rule, so 0.0005 by thousand gives 0.
             if (conversionType == DataFormatInXml.DecimalMultipliedByThousand) return Math.Round(numeric*1000).ToString();
             if (conversionType == DataFormatInXml.DecimalAsIs) return Math.Round(numeric, 2).ToString();
+            if (conversionType == DataFormatInXml.NoSpecialConvert) return numeric.ToString();
             throw new NotImplementedException();
         }
 

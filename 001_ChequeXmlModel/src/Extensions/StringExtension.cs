@@ -5,6 +5,7 @@ namespace ChequeXmlModel.Extensions
 {
     public static class StringExtension
     {
+        private static System.Xml.Serialization.XmlSerializer chequeSerializer;
 
         /// <summary>
         /// Uses the model's declared XML mapping with no overrides; errors propagate to the caller.
@@ -48,8 +49,9 @@ namespace ChequeXmlModel.Extensions
                 var xAttributes = new System.Xml.Serialization.XmlAttributeOverrides();
                 xAttributes.Add(typeof(ChequeTotal), "E", attributesTaxSE);
                 
+                // Built once: each serializer with overrides generates an assembly that is never unloaded.
                 System.Xml.Serialization.XmlSerializer serializer =
-                    new System.Xml.Serialization.XmlSerializer(typeof(ChequeXmlModel), xAttributes);
+                    chequeSerializer ??= new System.Xml.Serialization.XmlSerializer(typeof(ChequeXmlModel), xAttributes);
 
                 using (System.IO.StringReader reader = new System.IO.StringReader(input))
                 {
