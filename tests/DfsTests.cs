@@ -3,13 +3,25 @@ using ExceptionsLibrary;
 using Grpc.Core;
 using System;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
 namespace Tests
 {
+    /// <summary>
+    /// A UI thread's context while that thread is blocked: what is posted to it never runs.
+    /// </summary>
+    public class BlockedThreadContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object state)
+        {
+        }
+    }
+
     public class DfsServerFixture : IDisposable
     {
         public Server Server { get; } = DfsServer.DfsServerService.Start(0);
@@ -30,10 +42,18 @@ namespace Tests
     {
         private const string Date = "20261213150000";
         private readonly DFSconnector connector;
+        private readonly int port;
 
         public DfsTests(DfsServerFixture fixture)
         {
             connector = new DFSconnector();
+            port = fixture.Server.Ports.First().BoundPort;
+        }
+
+        private int ConnectionsToServer()
+        {
+            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Count(c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
         }
 
         private static byte[] Sign(string text) => Encoding.UTF8.GetBytes(text);
@@ -42,6 +62,7 @@ namespace Tests
         public void DocumentsGetTheServersIds()
         {
             const string fn = "4000000001";
+            int connections = ConnectionsToServer();
             int open = int.Parse(connector.RequestOpenShift(Sign("open"), fn, Date, ""));
             Assert.Equal(open + 1, int.Parse(connector.RequestPing(Sign("ping"), fn, Date, "")));
             Assert.Equal(open + 2, int.Parse(connector.RequestDoCheck(Sign("check"), fn, Date, "", "", 1)));
@@ -51,6 +72,19 @@ namespace Tests
             Assert.Equal(open + 6, int.Parse(connector.SendOfflineDocument(Sign("old"), fn, Date, "off-3", "", Check.Types.Type.Chk, true)));
             Assert.Equal(SHA256.HashData(Sign("ids")), connector.RequestGetOfflineIds(Sign("ids"), fn, Date));
             Assert.Equal(open + 8, int.Parse(connector.RequestZreport(Sign("z"), fn, Date, "")));
+            Assert.True(ConnectionsToServer() <= connections + 1);
+        }
+
+        [Fact]
+        public void ConnectorIsMadeOnAThreadWithAContext()
+        {
+            var thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new BlockedThreadContext());
+                new DFSconnector();
+            }) { IsBackground = true };
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromSeconds(20)));
         }
 
         [Fact]
@@ -78,6 +112,7 @@ namespace Tests
             var z = await connector.SendAnyRequestAsync(new TaxRequestData(fn, PacketFormat.Zreport, Sign("z"), Date, ""));
             Assert.Equal(int.Parse(open.id) + 1, int.Parse(z.id));
             Assert.Equal(SHA256.HashData(Sign("z")), z.signData);
+            Assert.Equal(CheckResponse.Types.Status.ErrorCheck, new TaxResponse(new CheckResponse { Status = CheckResponse.Types.Status.ErrorCheck }).requestStatus);
 
             var last = await connector.SendAnyRequestAsync(new TaxRequestData(fn, PacketFormat.LastChk, Sign(fn)));
             Assert.Equal(Sign("z"), last.signData);

@@ -25,6 +25,7 @@ namespace DFS
         static SslCredentials channelCreds;
 
         private ChkIncomeService.ChkIncomeServiceClient client;
+        private Channel channel;
 
         /// <summary>
         /// A missing "port" setting converts to 0. A non-numeric value makes every constructor call
@@ -136,8 +137,8 @@ namespace DFS
         /// </summary>
         public string RequestPing(byte[] signFile, string FN, string c_date, string id_offline)
         {
-            // Each synchronous request opens its own channel, built from the certificate loaded
-            // once by the static constructor.
+            // The synchronous requests share one channel, opened by the first of them from the
+            // certificate loaded once by the static constructor.
             var c = createChkClient();
 
             Debug.WriteLine("Before sendChk ping " + FN);
@@ -377,14 +378,15 @@ namespace DFS
         private ChkIncomeService.ChkIncomeServiceClient createChkClient()
         {
             var channelCreds = new SslCredentials(cert);
-            var channel = new Channel(DFS_addrres, DFS_port, channelCreds);
+            channel ??= new Channel(DFS_addrres, DFS_port, channelCreds);
             var client = new ChkIncomeService.ChkIncomeServiceClient(channel);
             return client;
         }
 
 
         /// <summary>
-        /// Builds the same client as createChkClient, but on a thread-pool thread.
+        /// Builds the same client as createChkClient, but on a thread-pool thread. It resumes there
+        /// too, so the constructor's blocking wait cannot deadlock a UI thread.
         /// </summary>
         private async Task<ChkIncomeService.ChkIncomeServiceClient> CreateChkClientAsync()
         {
@@ -393,7 +395,7 @@ namespace DFS
                 var channel = new Channel(DFS_addrres, DFS_port, channelCreds);
                 var client = new ChkIncomeService.ChkIncomeServiceClient(channel);
                 return client;
-            });
+            }).ConfigureAwait(false);
 
             return client;
         }

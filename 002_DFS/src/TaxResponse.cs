@@ -39,6 +39,7 @@ namespace DFS
             signData = checkResponse.DataSign.ToByteArray();
             signId = checkResponse.IdSign.ToByteArray();
             id = checkResponse.Id;
+            requestStatus = checkResponse.Status;
         }
 
 
