@@ -119,12 +119,10 @@ namespace DFS
                 Check requestBody =
                     CreateCheckBodyV2(dataToSend.GetSignData(), dataToSend.FN, dataToSend.dfsDocType, dataToSend.c_date, dataToSend.id_offline,
                         dataToSend.id_cancel, dataToSend.localNumber);
-                {
-                    // No deadline is given here, so only the cancellation token bounds the wait.
-                    var response = await client.sendChkV2Async(requestBody, cancellationToken: cancellationToken);
-                    ReplyErrorCheck(response);
-                    return new TaxResponse(response);
-                }
+                // No deadline is given here, so only the cancellation token bounds the wait.
+                var response = await client.sendChkV2Async(requestBody, cancellationToken: cancellationToken);
+                ReplyErrorCheck(response);
+                return new TaxResponse(response);
             }
 
 
@@ -158,25 +156,19 @@ namespace DFS
         public RroInfoResponse RequestRroInfoBody(byte[] signData)
         {
             var c = createChkClient();
-            RroInfoResponse result = null;
-            result = c.infoRro(CreateCheckRequestBody(signData), null,
+            return c.infoRro(CreateCheckRequestBody(signData), null,
                 DateTime.UtcNow.AddSeconds(grpcTimeOutSeconds));
-
-            return result;
         }
 
         public byte[] RequestLastCheck(byte[] signFN)
         {
-            byte[] result = null;
             var c = createChkClient();
 
             // Last-check lookup shares the 30-second ping deadline, not the 50-second one.
             var reply = c.lastChk(CreateCheckRequestBody(signFN), null,
                 DateTime.UtcNow.AddSeconds(grpcPingTimeOutSeconds));
             ReplyErrorCheck(reply);
-            result = reply.DataSign.ToByteArray();
-
-            return result;
+            return reply.DataSign.ToByteArray();
         }
 
         public string RequestOpenShift(byte[] signFile, string FN, string c_date, string id_offline)
@@ -198,11 +190,10 @@ namespace DFS
         public string RequestZreport(byte[] signFile, string FN, string c_date, string id_offline)
         {
             var c = createChkClient();
-            CheckResponse reply = null;
             Debug.WriteLine("GRPC Z-report");
             // CreateCheckBody sets no LocalNumber, so the Z-report goes out with the protobuf
             // default 0 even on the V2 call.
-            reply = DateConditionAfter()
+            var reply = DateConditionAfter()
                 ? c.sendChkV2(CreateCheckBody(signFile, FN, Check.Types.Type.Zreport, c_date, id_offline, ""), null,
                     DateTime.UtcNow.AddSeconds(grpcTimeOutSeconds))
                 : c.sendChk(CreateCheckBody(signFile, FN, Check.Types.Type.Zreport, c_date, id_offline, ""), null,
@@ -213,8 +204,7 @@ namespace DFS
         public string RequestDoCheck(byte[] signFile, string FN, string c_date, string id_offline, string id_cancel, int number)
         {
             var c = createChkClient();
-            CheckResponse reply = null;
-            reply = DateConditionAfter()
+            var reply = DateConditionAfter()
                 ? c.sendChkV2(
                     CreateCheckBodyV2(signFile, FN, Check.Types.Type.Chk, c_date, id_offline, id_cancel, number), null,
                     DateTime.UtcNow.AddSeconds(grpcTimeOutSeconds))
@@ -276,9 +266,8 @@ namespace DFS
         public string RequestToOnline(byte[] signFile, string FN, string c_date, string id_offline)
         {
             var c = createChkClient();
-            CheckResponse reply = null;
             Debug.WriteLine("Request to online");
-            reply = DateConditionAfter()
+            var reply = DateConditionAfter()
                 ? c.sendChkV2(CreateCheckBody(signFile, FN, Check.Types.Type.Servicechk, c_date, id_offline, ""),
                     null, DateTime.UtcNow.AddSeconds(grpcTimeOutSeconds))
                 : c.sendChk(CreateCheckBody(signFile, FN, Check.Types.Type.Servicechk, c_date, id_offline, ""),
@@ -318,14 +307,12 @@ namespace DFS
         {
             if (data == null || data.Length == 0) return null;
 
+            using (var hasher = SHA256.Create())
             {
-                using (var hasher = SHA256.Create())
-                {
-                    byte[] hash = hasher.ComputeHash(data);
-                    var builder = new StringBuilder();
-                    for (var i = 0; i < hash.Length; i++) builder.Append(hash[i].ToString("x2"));
-                    return builder.ToString();
-                }
+                byte[] hash = hasher.ComputeHash(data);
+                var builder = new StringBuilder();
+                for (var i = 0; i < hash.Length; i++) builder.Append(hash[i].ToString("x2"));
+                return builder.ToString();
             }
         }
 
