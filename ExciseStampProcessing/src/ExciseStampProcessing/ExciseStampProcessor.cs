@@ -52,7 +52,7 @@ namespace ExciseStampProcessing
                 {
                     IOrderProductItem editedDish = GetProductByShortedIndex(allDishes, cutIndex);
 
-                    var dishExciseEntry = (ExciseStampsEntry)GetExciseStampEntryForItem(editedDish.Id.ToString(), order);
+                    var dishExciseEntry = GetExciseStampEntryForItem(editedDish.Id.ToString(), order);
 
                     if (dishExciseEntry == null)
                     {
@@ -137,7 +137,7 @@ namespace ExciseStampProcessing
 
                 IOrderProductItem editedItem = GetProductByShortedIndex(allDishes, cutIndex);
 
-                IRemovalType revType = os.GetActiveRemovalTypes().First(revT => revT.Name == "Сканування акцизної марки у замовлення" || revT.WriteoffType == WriteoffType.None);
+                IRemovalType removalType = os.GetActiveRemovalTypes().First(type => type.Name == "Сканування акцизної марки у замовлення" || type.WriteoffType == WriteoffType.None);
 
                 var needSpecialPrinting = false;
                 List<INewOrderProductItemStub> allNewOrderItemStubs = new List<INewOrderProductItemStub>();
@@ -146,7 +146,7 @@ namespace ExciseStampProcessing
                 if (editedItem.Status != OrderItemStatus.WaitingCooking) //вже погоджено, - спец. алгоритм
                 {
                     PluginContext.Log.Info($"Delete printed order item {editedItem.Id}");
-                    session.DeletePrintedOrderItems("Сканування акцизної марки у замовлення", WriteoffOptions.WithoutWriteoff(revType), order, new List<IOrderRootItem> { editedItem });
+                    session.DeletePrintedOrderItems("Сканування акцизної марки у замовлення", WriteoffOptions.WithoutWriteoff(removalType), order, new List<IOrderRootItem> { editedItem });
                     needSpecialPrinting = true;
                 }
                 else //не погоджено
@@ -191,7 +191,7 @@ namespace ExciseStampProcessing
                         {
                             productComment = productComment.Replace(exciseStampSeperator, "");
                         }
-                        if (productComment.Contains("\r\n"))
+                        if (productComment.Contains(rowSeparator))
                         {
                             productComment = productComment.Replace(rowSeparator, "");
                         }
@@ -289,8 +289,8 @@ namespace ExciseStampProcessing
                 {
                     IOrder sourceOrder = os.GetOrderById(order.Id);
                     var allItems = sourceOrder.Items.OfType<IOrderCookingItem>();
-                    var printItemsLis = allItems.Reverse().Take(newOrderProductItemsCount).ToList();
-                    os.PrintOrderItems(os.AuthenticateByPin(directorPinCode), sourceOrder, printItemsLis);
+                    var printItems = allItems.Reverse().Take(newOrderProductItemsCount).ToList();
+                    os.PrintOrderItems(os.AuthenticateByPin(directorPinCode), sourceOrder, printItems);
                 }
                 PluginContext.Log.Info("Save excise stamp " + barcode + " to item " + editedItem.Product.Name);
             }
@@ -514,7 +514,7 @@ namespace ExciseStampProcessing
             if (cutIndex != -1)
             {
                 IOrderProductItem editedItem = (IOrderProductItem)order.Items[cutIndex];
-                ExciseStampsEntry dishExciseEntry = (ExciseStampsEntry)GetExciseStampEntryForItem(editedItem.Id.ToString(), order);
+                ExciseStampsEntry dishExciseEntry = GetExciseStampEntryForItem(editedItem.Id.ToString(), order);
 
                 if (editedItem.ProductCustomName != null && editedItem.ProductCustomName.Contains(exciseStampPrefix))
                 {
@@ -574,14 +574,14 @@ namespace ExciseStampProcessing
             try
             {
                 IEditSession session = os.CreateEditSession();
-                var revenueTypes = os.GetActiveRemovalTypes();
+                var removalTypes = os.GetActiveRemovalTypes();
 
                 bool needSpecialPrinting = false;
                 int newOrderProductItemsCount = 0;
                 if (editedItem.Status != OrderItemStatus.WaitingCooking)
                 {
                     PluginContext.Log.Info($"Delete printed order item {editedItem.Id}");
-                    session.DeletePrintedOrderItems("Видалення акцизної марки", WriteoffOptions.WithoutWriteoff(revenueTypes.First(revT => revT.WriteoffType == WriteoffType.None)), order, new List<IOrderRootItem> { editedItem });
+                    session.DeletePrintedOrderItems("Видалення акцизної марки", WriteoffOptions.WithoutWriteoff(removalTypes.First(type => type.WriteoffType == WriteoffType.None)), order, new List<IOrderRootItem> { editedItem });
                     needSpecialPrinting = true;
                 }
                 else
@@ -648,8 +648,8 @@ namespace ExciseStampProcessing
                 {
                     IOrder sourceOrder = os.GetOrderById(order.Id);
                     var cookingItems = sourceOrder.Items.OfType<IOrderCookingItem>();
-                    IOrderCookingItem[] printItemsLis = cookingItems.Reverse().Take(newOrderProductItemsCount).ToArray();
-                    os.PrintOrderItems(os.AuthenticateByPin(directorPinCode), sourceOrder, printItemsLis);
+                    IOrderCookingItem[] printItems = cookingItems.Reverse().Take(newOrderProductItemsCount).ToArray();
+                    os.PrintOrderItems(os.AuthenticateByPin(directorPinCode), sourceOrder, printItems);
                 }
                 PluginContext.Log.Info("Delete excise stamp to item " + editedItem.Product.Name);
             }

@@ -39,7 +39,7 @@ namespace ExciseStampProcessing
 				{
 					_saleReplacement = JsonConvert.DeserializeObject<SaleReplacement>(File.ReadAllText(pathToFileSaleReplacment));
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
 					_saleReplacement = null;
 
@@ -97,8 +97,7 @@ namespace ExciseStampProcessing
 				return null;
 			}
 
-			bool intparseResult = int.TryParse(_saleReplacement.DefaultTax, out int poDefaultValue);
-			if (!intparseResult)
+			if (!int.TryParse(_saleReplacement.DefaultTax, out _))
 			{
 				return null;
 			}

@@ -37,8 +37,8 @@ namespace ExciseStampProcessing
 		public static bool IsBarCode(this string inputString)
 		{
 			if (string.IsNullOrWhiteSpace(inputString) || inputString.Length < 4) { return false; }
-			Match qrExciseStamp = Regex.Match(inputString, @"/*\d{8,14}$");
-			if (!qrExciseStamp.Success) { return false; }
+			Match barCode = Regex.Match(inputString, @"/*\d{8,14}$");
+			if (!barCode.Success) { return false; }
 			else
 			{
 				return true;
@@ -51,8 +51,8 @@ namespace ExciseStampProcessing
 		public static string FindBarCode(this string inputString)
 		{
 			if (string.IsNullOrWhiteSpace(inputString)) { return null; }
-			Match qrExciseStamp = Regex.Match(inputString, @"/*\d{8,14}$");
-			return qrExciseStamp.Value.Replace("/","");
+			Match barCode = Regex.Match(inputString, @"/*\d{8,14}$");
+			return barCode.Value.Replace("/","");
 		
 		}
 
